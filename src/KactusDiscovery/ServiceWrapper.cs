@@ -1,0 +1,21 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    public class ServiceWrapper<T>
+    {
+        private T channel;
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            KnownTypesBehavior.ApplyTo(factory.Endpoint.Contract);
+            channel = factory.CreateChannel();
+        }
+
+        public T Channel
+        {
+            get { return channel; }
+        }
+    }
+}
