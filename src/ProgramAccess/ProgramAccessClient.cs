@@ -289,13 +289,13 @@ namespace ProgramAccess
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException Ex)
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception Ex)
             {

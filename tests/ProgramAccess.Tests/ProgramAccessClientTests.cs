@@ -239,10 +239,17 @@ namespace ProgramAccess.Tests
         }
 
         [Fact]
-        public void A_dropped_connection_is_made_again_with_the_saved_login()
+        public void A_dropped_connection_fails_a_login_and_is_made_again_with_the_saved_login()
         {
+            ProgramAccessClient other = NewClient();
+            object dataOut;
+            string error;
+            other.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error);
             server.Host.Close();
+            int login = other.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error);
             server.Host = KactusServer.KactusServer.Start(server.Port, "ana:secreto");
+            Assert.Equal(1, login);
+            Assert.NotEmpty(error);
             int recsOut;
             object parameters = DBNull.Value;
             object ownerData = null;
