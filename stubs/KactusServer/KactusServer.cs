@@ -1,5 +1,5 @@
 // Stand-in for the Kactus application server, which can't be had here: it hosts IProgramWcfService over
-// net.tcp on localhost, with its data in one SQLite in-memory database (Mono.Data.Sqlite) shared by every session.
+// net.tcp on 127.0.0.1, with its data in one SQLite in-memory database (Mono.Data.Sqlite) shared by every session.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +22,7 @@ namespace KactusServer
         public static void Main(string[] args)
         {
             ServiceHost host = Start(int.Parse(args[0]), args.Skip(1).ToArray());
-            Console.WriteLine("KactusServer listening on net.tcp://localhost:" + args[0] + "/ (Enter stops it)");
+            Console.WriteLine("KactusServer listening on net.tcp://127.0.0.1:" + args[0] + "/ (Enter stops it)");
             Console.ReadLine();
             host.Close();
         }
@@ -41,7 +41,7 @@ namespace KactusServer
                 new SqliteCommand("CREATE TABLE PROGRAMAS(CODIGO, PATH); CREATE TABLE SALIDAS(USUARIO, PROGRAMA, FECHA); CREATE TABLE RMT(ID INTEGER PRIMARY KEY, USUARIO, EMPRESA, DATOS)", db).ExecuteNonQuery();
             }
             ServiceHost host = new ServiceHost(typeof(KactusServer));
-            KnownTypesBehavior.ApplyTo(host.AddServiceEndpoint(typeof(IProgramWcfService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/").Contract);
+            KnownTypesBehavior.ApplyTo(host.AddServiceEndpoint(typeof(IProgramWcfService), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:" + port + "/").Contract);
             host.Open();
             return host;
         }

@@ -50,7 +50,7 @@ namespace ProgramAccess.Tests
         private ProgramAccessClient NewClient()
         {
             ProgramAccessClient newClient = new ProgramAccessClient();
-            newClient.Set_Appserver("localhost", server.Port.ToString());
+            newClient.Set_Appserver("127.0.0.1", server.Port.ToString());
             return newClient;
         }
 
