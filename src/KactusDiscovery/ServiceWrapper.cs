@@ -6,9 +6,9 @@ namespace KactusDiscovery
     {
         private T channel;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             KnownTypesBehavior.ApplyTo(factory.Endpoint.Contract);
             channel = factory.CreateChannel();
         }

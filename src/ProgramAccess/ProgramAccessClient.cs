@@ -18,8 +18,8 @@ namespace ProgramAccess
         private object g_data_in;
         private object g_data_out;
         string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -535,19 +535,19 @@ namespace ProgramAccess
 
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new ServiceWrapper<IProgramWcfService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IProgramWcfService>(host, port).Channel;
         }
 
         public void Dispose()

@@ -6,7 +6,7 @@ namespace ProgramAccess
     [Guid("7F70CCC5-A6A4-4951-93E7-DF6BC902A379"), ComVisible(true)]
     public interface IProgramAccess
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
