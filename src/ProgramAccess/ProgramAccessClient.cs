@@ -28,13 +28,13 @@ namespace ProgramAccess
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object var;
+            object result;
             try
             {
-                var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (var == null) return System.DBNull.Value;
-                return (object)var;
+                if (result == null) return System.DBNull.Value;
+                return result;
             }
             catch (FaultException Ex)
             {
@@ -44,16 +44,16 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null) return System.DBNull.Value;
-                return (object)var;
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null) return System.DBNull.Value;
+                return result;
             }
             catch (TimeoutException Ex)
             {
                 InicializaServer();
-                var = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (var == null) return System.DBNull.Value;
-                return (object)var;
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null) return System.DBNull.Value;
+                return result;
             }
             catch (Exception Ex)
             {
@@ -81,9 +81,9 @@ namespace ProgramAccess
 
             try
             {
-                object var = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
-                return (object)var;
+                return result;
             }
             catch (FaultException Ex)
             {
@@ -93,17 +93,17 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                object var2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
-                return (object)var2;
+                return result;
             }
 
             catch (TimeoutException Ex)
             {
                 InicializaServer();
-                object var3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
-                return (object)var3;
+                return result;
             }
             catch (Exception Ex)
             {
@@ -129,7 +129,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return (object)com.AS_DataRequest(ProviderName, objData);
+                return com.AS_DataRequest(ProviderName, objData);
             }
             catch (FaultException Ex)
             {
@@ -138,7 +138,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return (object)com.AS_DataRequest(ProviderName, objData);
+                return com.AS_DataRequest(ProviderName, objData);
             }
             catch (TimeoutException Ex)
             {
@@ -157,7 +157,7 @@ namespace ProgramAccess
             //Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (FaultException Ex)
             {
@@ -167,7 +167,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException Ex)
             {
@@ -186,7 +186,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -197,7 +197,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -215,7 +215,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -225,7 +225,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -276,9 +276,9 @@ namespace ProgramAccess
                 g_data_in = p_data_in;
                 object[] P_data_in = (Object[])p_data_in;
                 object[] data_out;
-                int var = com.ProgramLogin(P_data_in, out data_out, out p_txtError);
+                int result = com.ProgramLogin(P_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
-                return var;
+                return result;
             }
             catch (FaultException Ex)
             {
@@ -318,9 +318,9 @@ namespace ProgramAccess
             try
             {
                 object[] data_out;
-                int var = com.Generic(objParams, out data_out);
+                int result = com.Generic(objParams, out data_out);
                 pDataOUT = data_out;
-                return var;
+                return result;
             }
             catch (FaultException Ex)
             {
@@ -348,7 +348,7 @@ namespace ProgramAccess
             //Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return (DateTime)com.BuscarFechaServidor();
+                return com.BuscarFechaServidor();
             }
             catch (FaultException Ex)
             {
@@ -436,8 +436,7 @@ namespace ProgramAccess
             try
             {
                 object[] objData_in = (object[])pDataIN;
-                int var = com.GenerarRMT(objData_in);
-                return var;
+                return com.GenerarRMT(objData_in);
             }
             catch (FaultException Ex)
             {
@@ -494,9 +493,9 @@ namespace ProgramAccess
             {
                 object[] objData_in = (object[])pDataIN;
                 object[] objData_out;
-                int var = com.EjecutarSQL(objData_in, out objData_out, out pStError);
+                int result = com.EjecutarSQL(objData_in, out objData_out, out pStError);
                 pDataOUT = objData_out;
-                return var;
+                return result;
             }
             catch (FaultException Ex)
             {
@@ -508,18 +507,18 @@ namespace ProgramAccess
                 InicializaServer();
                 object[] objData_in = (object[])pDataIN;
                 object[] objData_out;
-                int _rt = com.EjecutarSQL(objData_in, out objData_out, out pStError);
+                int result = com.EjecutarSQL(objData_in, out objData_out, out pStError);
                 pDataOUT = objData_out;
-                return _rt;
+                return result;
             }
             catch (TimeoutException Ex)
             {
                 InicializaServer();
                 object[] objData_in = (object[])pDataIN;
                 object[] objData_out;
-                int var = com.EjecutarSQL(objData_in, out objData_out, out pStError);
+                int result = com.EjecutarSQL(objData_in, out objData_out, out pStError);
                 pDataOUT = objData_out;
-                return var;
+                return result;
             }
             catch (Exception Ex)
             {
