@@ -13,7 +13,7 @@ namespace ProgramAccess
     ComVisible(true)]
     public class ProgramAccessClient : IProgramAccess, Midas.IAppServer, IDisposable
     {
-        private IProgramWcfService com = null;
+        private IProgramWcfService service = null;
 
         private object g_data_in;
         private object g_data_out;
@@ -31,7 +31,7 @@ namespace ProgramAccess
             object result;
             try
             {
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 if (result == null) return System.DBNull.Value;
                 return result;
@@ -44,14 +44,14 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null) return System.DBNull.Value;
                 return result;
             }
             catch (TimeoutException Ex)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null) return System.DBNull.Value;
                 return result;
             }
@@ -81,7 +81,7 @@ namespace ProgramAccess
 
             try
             {
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object result = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -93,7 +93,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object result = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -101,7 +101,7 @@ namespace ProgramAccess
             catch (TimeoutException Ex)
             {
                 InicializaServer();
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object result = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -129,7 +129,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return com.AS_DataRequest(ProviderName, objData);
+                return service.AS_DataRequest(ProviderName, objData);
             }
             catch (FaultException Ex)
             {
@@ -138,7 +138,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, objData);
+                return service.AS_DataRequest(ProviderName, objData);
             }
             catch (TimeoutException Ex)
             {
@@ -157,7 +157,7 @@ namespace ProgramAccess
             //Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return com.AS_GetProviderNames();
+                return service.AS_GetProviderNames();
             }
             catch (FaultException Ex)
             {
@@ -167,7 +167,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return service.AS_GetProviderNames();
             }
             catch (TimeoutException Ex)
             {
@@ -186,7 +186,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -197,7 +197,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -215,7 +215,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -225,7 +225,7 @@ namespace ProgramAccess
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -243,7 +243,7 @@ namespace ProgramAccess
             // Tiene que haber un try cach en cada metodo del componente
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                service.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -276,7 +276,7 @@ namespace ProgramAccess
                 g_data_in = p_data_in;
                 object[] P_data_in = (Object[])p_data_in;
                 object[] data_out;
-                int result = com.ProgramLogin(P_data_in, out data_out, out p_txtError);
+                int result = service.ProgramLogin(P_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return result;
             }
@@ -318,7 +318,7 @@ namespace ProgramAccess
             try
             {
                 object[] data_out;
-                int result = com.Generic(objParams, out data_out);
+                int result = service.Generic(objParams, out data_out);
                 pDataOUT = data_out;
                 return result;
             }
@@ -348,7 +348,7 @@ namespace ProgramAccess
             //Tiene que haber un try cach en cada metodo del componente
             try
             {
-                return com.BuscarFechaServidor();
+                return service.BuscarFechaServidor();
             }
             catch (FaultException Ex)
             {
@@ -376,7 +376,7 @@ namespace ProgramAccess
             //Tiene que haber un try cach en cada metodo del componente
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                service.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException Ex)
             {
@@ -406,7 +406,7 @@ namespace ProgramAccess
             {
                 object[] objArrPrograma = (object[])pArrPrograma;
                 object[] objData_out;
-                com.BuscarPathProgramaArreglo(objArrPrograma, pStParams, pStTipUsua, pStCodUsua, out objData_out);
+                service.BuscarPathProgramaArreglo(objArrPrograma, pStParams, pStTipUsua, pStCodUsua, out objData_out);
                 pDataOUT = objData_out;
             }
             catch (FaultException Ex)
@@ -436,7 +436,7 @@ namespace ProgramAccess
             try
             {
                 object[] objData_in = (object[])pDataIN;
-                return com.GenerarRMT(objData_in);
+                return service.GenerarRMT(objData_in);
             }
             catch (FaultException Ex)
             {
@@ -465,7 +465,7 @@ namespace ProgramAccess
             try
             {
                 object[] objData_in = (object[])pDataIN;
-                com.AsignaEmpresa(objData_in);
+                service.AsignaEmpresa(objData_in);
             }
             catch (FaultException Ex)
             {
@@ -493,7 +493,7 @@ namespace ProgramAccess
             {
                 object[] objData_in = (object[])pDataIN;
                 object[] objData_out;
-                int result = com.EjecutarSQL(objData_in, out objData_out, out pStError);
+                int result = service.EjecutarSQL(objData_in, out objData_out, out pStError);
                 pDataOUT = objData_out;
                 return result;
             }
@@ -507,7 +507,7 @@ namespace ProgramAccess
                 InicializaServer();
                 object[] objData_in = (object[])pDataIN;
                 object[] objData_out;
-                int result = com.EjecutarSQL(objData_in, out objData_out, out pStError);
+                int result = service.EjecutarSQL(objData_in, out objData_out, out pStError);
                 pDataOUT = objData_out;
                 return result;
             }
@@ -516,7 +516,7 @@ namespace ProgramAccess
                 InicializaServer();
                 object[] objData_in = (object[])pDataIN;
                 object[] objData_out;
-                int result = com.EjecutarSQL(objData_in, out objData_out, out pStError);
+                int result = service.EjecutarSQL(objData_in, out objData_out, out pStError);
                 pDataOUT = objData_out;
                 return result;
             }
@@ -546,14 +546,14 @@ namespace ProgramAccess
             g_host = host;
             g_port = port;
 
-            com = new ServiceWrapper<IProgramWcfService>(host, port).Channel;
+            service = new ServiceWrapper<IProgramWcfService>(host, port).Channel;
         }
 
         public void Dispose()
         {
-            if (com != null)
+            if (service != null)
             {
-                IClientChannel channel = (IClientChannel)com;
+                IClientChannel channel = (IClientChannel)service;
                 if (channel.State == CommunicationState.Faulted)
                 {
                     channel.Abort();
